@@ -41,15 +41,16 @@ namespace UniConnect.Tests
         [Fact]
         public async Task ChatListLeavesOutWhatIsDeletedForMeAndWhatCameWhileIBlocked()
         {
-            var id = await _api.Group(true, null, 2);
+            var id = await _api.Group(false, "Twelve", 2, 12);
             var deleted = (await _api.Send(id, "deleted")).Text("chatId");
             await _api.Post($"deletemessage/chatid/{deleted}/fromuserid/2", null, 2);
             await _api.Post($"blockUser/chatgroupid/{id}", null, 2);
             var blocked = (await _api.Send(id, "blocked")).Text("chatId");
             await _api.Post($"blockUser/chatgroupid/{id}", null, 2);
+            await _api.Post($"clearchat/chatgroupid/{id}/fromuserid/12", null, 12);
             var seen = (await _api.Send(id, "seen")).Text("chatId");
             Assert.Equal(new[] { seen }, await ChatIds($"chatlist/chatgroupid/{id}", 2));
-            Assert.Equal(new[] { deleted, blocked, seen }.Order(), (await ChatIds($"chatlist/chatgroupid/{id}")).Order());
+            Assert.Equal(new[] { deleted, blocked, seen }, await ChatIds($"chatlist/chatgroupid/{id}"));
         }
 
         [Fact]

@@ -80,9 +80,9 @@ namespace UniConnect.Chats.Controllers
             {
                 var userId = request.Identity.UserId.ToString();
                 var messages = data.Result.Where(x => x.ClearChatFor == null).ToList(); ;
-                var chatmessages = data.Result.Where(x => x.ClearChatFor != null && !x.ClearChatFor.Contains(userId)).ToList();
+                var chatmessages = data.Result.Where(x => x.ClearChatFor != null && !x.ClearChatFor.Split(',').Contains(userId)).ToList();
                 messages.AddRange(chatmessages);
-                messages = messages.Where(x => !x.BlockedContacts.Contains(userId)).ToList();
+                messages = messages.Where(x => !x.BlockedContacts.Split(',').Contains(userId)).OrderBy(data.Result.IndexOf).ToList();
                 chats = messages;
             }
             return new SelectResponse<List<Chat>>() { Result = chats };
