@@ -149,7 +149,7 @@ namespace UniConnect.Chats.Controllers
                     var item = dt.Rows[i].ItemArray;
                     var chats = await _chatManager.GetChatsAsync(request,Convert.ToInt64(item[2].ToString()), request.Identity.UserId);
                     long chatGroupId = Convert.ToInt64(item[2].ToString());
-                    var messageLastUpdateddDate = await _chatManager.GetMessageLastUpdatedDateAsync(request, chatGroupId);
+                    var messageLastUpdatedDate = await _chatManager.GetMessageLastUpdatedDateAsync(request, chatGroupId);
                     var contact = new ChatContact()
                     {
                         ContactId = Convert.ToInt64(item[0].ToString()),
@@ -161,7 +161,7 @@ namespace UniConnect.Chats.Controllers
                         IsBlock = Convert.ToBoolean(item[6]),
                         IsMute = Convert.ToBoolean(item[7]),
                         DraftMessage = item[8].ToString(),
-                        MessageLastUpdatedDate = messageLastUpdateddDate.Replace('-','/'),
+                        MessageLastUpdatedDate = messageLastUpdatedDate.Replace('-','/'),
                         IsPrivate = Convert.ToBoolean(item[10].ToString()),
                         VersionGuid = item[11].ToString(),
                         PhotoUrl = item[12].ToString(),
@@ -366,12 +366,12 @@ namespace UniConnect.Chats.Controllers
         }
 
         /// <summary>
-        /// Update Admin staus to the selected user
+        /// Update Admin status to the selected user
         /// </summary>
         /// <returns></returns>
         [HttpPost]
         [Route("updateadminstatus/chatgroupid/{chatgroupid}/recipientid/{recipientid}/isadmin/{isadmin}")]
-        public async Task<ActionResponse> UpdateAdminSatusAsync(long chatGroupId,long recipientId, bool isadmin)
+        public async Task<ActionResponse> UpdateAdminStatusAsync(long chatGroupId,long recipientId, bool isadmin)
         {
             var request = new ActionRequest() { Identity = await GetIdentityAsync() };
             var res = await _chatManager.UpdateAdminStatusAsync(request,chatGroupId, recipientId, isadmin);
@@ -609,11 +609,11 @@ namespace UniConnect.Chats.Controllers
         {
             try
             {
-                var _filehelper = DependencyConfig.Resolve<IFileHelper>();
+                var fileHelper = DependencyConfig.Resolve<IFileHelper>();
                 var request = new ActionRequest() { Identity = await GetIdentityAsync() };
                 var files = HttpContext.Request.Form.Files;
                 var file = files[0];
-                var virtualpath = await _filehelper.SaveFileAsync(request.Identity.TenantId, file);
+                var virtualpath = await fileHelper.SaveFileAsync(request.Identity.TenantId, file);
                 var res = await _chatManager.ChangeProfileImageAsync(request, chatgroupid, virtualpath);
                 if (res.Result != null)
                 {
@@ -661,7 +661,7 @@ namespace UniConnect.Chats.Controllers
         {
             try
             {
-                var _filehelper = DependencyConfig.Resolve<IFileHelper>();
+                var fileHelper = DependencyConfig.Resolve<IFileHelper>();
                 var request = new ActionRequest() { Identity = await GetIdentityAsync() };
                 var srequest = SelectRequest.FromRequest(request);
                 List<Chat> chatMessages = new List<Chat>();
@@ -672,7 +672,7 @@ namespace UniConnect.Chats.Controllers
                 for (int i = 0; i < files.Count; i++)
                 {
                     var file = files[i];                    
-                    var virtualPath = await _filehelper.SaveFileAsync(request.Identity.TenantId, file);
+                    var virtualPath = await fileHelper.SaveFileAsync(request.Identity.TenantId, file);
                     if (oldmessage==msg)
                     {
                      msg="null";
