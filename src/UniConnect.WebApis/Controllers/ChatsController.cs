@@ -79,7 +79,7 @@ namespace UniConnect.Chats.Controllers
             if (data.Result != null)
             {
                 var userId = request.Identity.UserId.ToString();
-                var messages = data.Result.Where(x => x.ClearChatFor == null).ToList(); ;
+                var messages = data.Result.Where(x => x.ClearChatFor == null).ToList();
                 var chatmessages = data.Result.Where(x => x.ClearChatFor != null && !x.ClearChatFor.Split(',').Contains(userId)).ToList();
                 messages.AddRange(chatmessages);
                 messages = messages.Where(x => !x.BlockedContacts.Split(',').Contains(userId)).OrderBy(data.Result.IndexOf).ToList();
@@ -157,7 +157,7 @@ namespace UniConnect.Chats.Controllers
                         ChatGroupId = chatGroupId,
                         GroupName= item[3].ToString(),
                         LastMessage = item[4].ToString(),
-                        LastSeen = item[5].ToString()=="" ? "" : item[5].ToString(),
+                        LastSeen = item[5].ToString(),
                         IsBlock = Convert.ToBoolean(item[6]),
                         IsMute = Convert.ToBoolean(item[7]),
                         DraftMessage = item[8].ToString(),
@@ -165,7 +165,7 @@ namespace UniConnect.Chats.Controllers
                         IsPrivate = Convert.ToBoolean(item[10].ToString()),
                         VersionGuid = item[11].ToString(),
                         PhotoUrl = item[12].ToString(),
-                        UnReadMessagesCount=chats.Result.Count == 0 ? 0 : chats.Result.Count
+                        UnReadMessagesCount=chats.Result.Count
                     };
 
                     chatContacts.Add(contact);
